@@ -300,9 +300,9 @@ namespace Evneno.CountryKit.Gas
                 }
                 
                 frmProgress = new CFrmProgress();
-                // Steps are counted one per call to hlpProgressPerformStep. The bar stops at this
-                // Maximum even if more steps are performed.
-                frmProgress.pBar.Maximum = 17;
+                // Steps are counted one per call to hlpProgressPerformStep: 22 steps and the final
+                // message, so the bar is full when the rebuild ends.
+                frmProgress.pBar.Maximum = 23;
 
                 FeatureClass fcGA_HYDRAULIC_KNOT = oConn.FeatureClasses["GA_HYDRAULIC_KNOT"];
                 FeatureClass fcGA_V_430_LEITUNGSKNOTEN = oConn.FeatureClasses["GA_V_430_LEITUNGSKNOTEN"];

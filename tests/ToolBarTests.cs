@@ -7,6 +7,12 @@ namespace Evneno.CountryKit.Gas.Tests
     public class ToolBarTests
     {
         [Fact]
+        public void HostsLicenceAnswerIsHandedOn()
+        {
+            Assert.False(new DocumentPlugIn().LicenseAvailable());
+        }
+
+        [Fact]
         public void GasDocumentGetsBothButtonsOnTheKitsToolBar()
         {
             using (CGasDocument document = new CGasDocument(" 2.8.2 ", null, null))

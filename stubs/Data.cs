@@ -144,24 +144,22 @@ namespace Topobase.Data
         /// </summary>
         public void InsertFeature(ref Feature feature)
         {
-            List<string> columns = new List<string>();
+            Dictionary<string, object> values = new Dictionary<string, object>();
+            if (feature.Geometry != null)
+                values["GEOM"] = feature.Geometry;
+            foreach (KeyValuePair<string, Attribute> attribute in feature.Attributes)
+                values[attribute.Key] = attribute.Value.Value ?? DBNull.Value;
+
+            List<string> parameters = new List<string>();
             using (MySqlCommand command = new MySqlCommand())
             {
                 command.Connection = m_connection.MySqlConnection;
-                if (feature.Geometry != null)
+                foreach (KeyValuePair<string, object> value in values)
                 {
-                    columns.Add("GEOM");
-                    command.Parameters.AddWithValue("@p0", feature.Geometry);
+                    parameters.Add("@p" + parameters.Count);
+                    command.Parameters.AddWithValue(parameters[parameters.Count - 1], value.Value);
                 }
-                foreach (KeyValuePair<string, Attribute> attribute in feature.Attributes)
-                {
-                    columns.Add(attribute.Key);
-                    command.Parameters.AddWithValue("@p" + command.Parameters.Count, attribute.Value.Value ?? DBNull.Value);
-                }
-                List<string> parameters = new List<string>();
-                foreach (MySqlParameter parameter in command.Parameters)
-                    parameters.Add(parameter.ParameterName);
-                command.CommandText = "INSERT INTO " + m_name + " (" + string.Join(", ", columns) + ") VALUES (" +
+                command.CommandText = "INSERT INTO " + m_name + " (" + string.Join(", ", values.Keys) + ") VALUES (" +
                                       string.Join(", ", parameters) + ") RETURNING FID";
                 feature.FID = Convert.ToInt64(command.ExecuteScalar());
             }

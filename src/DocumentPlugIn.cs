@@ -164,6 +164,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("UPDATE GA_VALVE SET FID_HYDRAULIC_KNOT = NULL ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 3 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 13 " +
                                                     CMessage.Get("EXECUTED_PHASE_3"));
@@ -173,6 +174,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("UPDATE GA_SIPHON SET FID_HYDRAULIC_KNOT = NULL ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 4 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 13 " +
                                                     CMessage.Get("EXECUTED_PHASE_3"));
@@ -182,6 +184,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("UPDATE GA_ARMATURE SET FID_HYDRAULIC_KNOT = NULL ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 5 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 13 " +
                                                     CMessage.Get("EXECUTED_PHASE_3"));
@@ -191,6 +194,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("UPDATE GA_HOUSE_CONNECTOR SET FID_HYDRAULIC_KNOT = NULL ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 6 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 13 " +
                                                     CMessage.Get("EXECUTED_PHASE_3"));
@@ -200,6 +204,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("UPDATE GA_FITTING SET FID_HYDRAULIC_KNOT = NULL ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 7 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 13 " +
                                                     CMessage.Get("EXECUTED_PHASE_3"));
@@ -209,6 +214,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("UPDATE GA_SAMPLE SET FID_HYDRAULIC_KNOT = NULL ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 8 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 13 " +
                                                     CMessage.Get("EXECUTED_PHASE_3"));
@@ -218,6 +224,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("UPDATE GA_FACILITY SET FID_HYDRAULIC_KNOT = NULL ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 9 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 13 " +
                                                     CMessage.Get("EXECUTED_PHASE_3"));
@@ -227,6 +234,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("UPDATE GA_TANK SET FID_HYDRAULIC_KNOT = NULL ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 10 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 13 " +
                                                     CMessage.Get("EXECUTED_PHASE_3"));
@@ -236,6 +244,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("UPDATE GA_SOURCE SET FID_HYDRAULIC_KNOT = NULL ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 11 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 13 " +
                                                     CMessage.Get("EXECUTED_PHASE_3"));
@@ -247,6 +256,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("UPDATE GA_PIPE SET FID_HYDRAULIC_SECTION = NULL ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 // This message is shown on the same progress form, which is never closed here, so
                 // the final status stays visible.
@@ -263,8 +273,8 @@ namespace Evneno.CountryKit.Gas
             }
             finally
             {
-                // The same command variable is reused for each statement, so only the last command
-                // created is disposed here.
+                // Each command is disposed as soon as it has run, so this only disposes a command
+                // whose statement failed.
                 if (command != null)
                     command.Dispose();
             }
@@ -390,6 +400,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("WHERE a.FID_HYDRAULIC_KNOT is null ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 4 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -406,6 +417,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("WHERE a.FID_HYDRAULIC_KNOT is null ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 5 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -422,6 +434,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("WHERE a.FID_HYDRAULIC_KNOT is null ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 6 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -438,6 +451,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("WHERE a.FID_HYDRAULIC_KNOT is null ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 7 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -453,6 +467,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("WHERE a.FID_HYDRAULIC_KNOT is null ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 8 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -469,6 +484,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("WHERE a.FID_HYDRAULIC_KNOT is null ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 9 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -485,6 +501,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("WHERE a.FID_HYDRAULIC_KNOT is null ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 10 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -501,6 +518,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("WHERE a.FID_HYDRAULIC_KNOT is null ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 11 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -517,6 +535,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("WHERE a.FID_HYDRAULIC_KNOT is null ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 12 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -568,6 +587,7 @@ namespace Evneno.CountryKit.Gas
 
                     command = new Command(strSql.ToString(), oConn);
                     String s_LENGTH = command.ExecuteScalar().ToString();
+                    command.Dispose();
 
                     fHydraulicSection.Attributes["NAME_NUMBER"].Value = fPIPE.FID;
                     fHydraulicSection.Attributes["REFERENCE_LENGTH"].Value = s_LENGTH;
@@ -585,6 +605,7 @@ namespace Evneno.CountryKit.Gas
 
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 14 " +
                                                    CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -603,6 +624,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("WHERE a.FID_HYDRAULIC_SECTION is null ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 15 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -636,6 +658,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append      ("       e.FID = z.FID) ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 16 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -663,6 +686,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("WHERE z.FROM_HYDRAULIC_KNOT is NULL ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 17 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -688,6 +712,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("WHERE z.FROM_HYDRAULIC_KNOT is NULL ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 18 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -713,6 +738,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("WHERE z.FROM_HYDRAULIC_KNOT is NULL ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 19 " +
                                                    CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -739,6 +765,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("       e.FID = z.FID) ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 20 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -765,6 +792,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("WHERE z.TO_HYDRAULIC_KNOT is NULL ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 21 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -790,6 +818,7 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("WHERE z.TO_HYDRAULIC_KNOT is NULL ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 22 " +
                                                     CMessage.Get("EXECUTED_PHASE_2") + " 23 " +
@@ -813,9 +842,11 @@ namespace Evneno.CountryKit.Gas
                 strSql.Append("WHERE z.TO_HYDRAULIC_KNOT is NULL ");
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 command = new Command(strSql.ToString(), oConn);
                 command.ExecuteNonQuery();
+                command.Dispose();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("OPERATION_TERMINATED_WITH_SUCCESS"));
             }
